@@ -1,0 +1,98 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace ObdeTix
+{
+    public class ObdeTix : IDisposable
+    {
+        unsafe ValrevioInterface* valrevioInterface;
+        ChangeChannelResultType changeChannelResult = null;
+        OnRequestRecvType onRequestRecv = null;
+        OnRequestRecvCppType onRequestRecvCpp;
+        IntPtr changeChannelResultPtr;
+        IntPtr onRequestRecvCppPtr;
+
+        unsafe void clear_()
+        {
+            ValrevioInterface* valrevioInterface_ = this.valrevioInterface;
+
+            if (valrevioInterface_ != null)
+            {
+                // The native destructor runs first, because delete only releases the 200-byte
+                // block and runs no cleanup of its own.
+                Module1.ValrevioInterfaceDestructor(valrevioInterface_);
+
+                Module1.delete((void*)valrevioInterface_, 200ul);
+                // Nulling the field makes a second clear_ or Dispose call a no-op instead of
+                // freeing the same block twice.
+                this.valrevioInterface = null;
+            }
+        }
+
+        public unsafe void Stop()
+        {
+            Module1.ciCStop(this.valrevioInterface);
+        }
+
+        public unsafe void Disconnect()
+        {
+            Module1.ciCDisconnect(this.valrevioInterface);
+        }
+
+        /// <summary>
+        /// The result is marshalled as a single byte, matching a one-byte native bool.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool SupportGpuEncoder()
+        {
+            return Module1.ciCSupportGpuEncoder(this.valrevioInterface);
+        }
+
+        public unsafe int DectectNetworkDelay(int timePerSeconds, int force)
+        {
+            return Module1.ciCDectectNetworkDelay(this.valrevioInterface, timePerSeconds, force);
+        }
+
+        public unsafe int DectectNetworkBandwidth(int atLeastDelay, int timePerSeconds, int force)
+        {
+            return Module1.ciCDectectNetworkBandwidth(this.valrevioInterface, atLeastDelay, timePerSeconds, force);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool CheckWinSockState()
+        {
+            return Module1.ciCCheckWinSockState(this.valrevioInterface);
+        }
+
+        public unsafe int GetNetworkDelayFromAndroid()
+        {
+            return Module1.ciCGetNetworkDelayFromAndroid(this.valrevioInterface);
+        }
+
+        public unsafe int GetNetworkBandwidthFromAndroid()
+        {
+            return Module1.ciCGetNetworkBandwidthFromAndroid(this.valrevioInterface);
+        }
+
+        public void setOnRequestRecvRoutine(OnRequestRecvType fun)
+        {
+            this.onRequestRecv = fun;
+        }
+
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            // The native object is released only when A_0 is true, as passed by the public
+            // Dispose.
+            if (A_0)
+            {
+                this.clear_();
+            }
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}
