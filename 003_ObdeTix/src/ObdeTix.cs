@@ -12,6 +12,26 @@ namespace ObdeTix
         IntPtr changeChannelResultPtr;
         IntPtr onRequestRecvCppPtr;
 
+        public unsafe ObdeTix()
+        {
+            // The counterpart of clear_: the 200-byte block is allocated, the engine's
+            // constructor runs on it, and the engine is handed the routine that passes each
+            // request from the phone on to onRequestRecv.
+            ValrevioInterface* valrevioInterface_ = (ValrevioInterface*)Module1.@new(200ul);
+            Module1.ValrevioInterfaceConstructor(valrevioInterface_);
+            this.valrevioInterface = valrevioInterface_;
+            this.onRequestRecvCpp = new OnRequestRecvCppType(request =>
+            {
+                OnRequestRecvType onRequestRecv_ = this.onRequestRecv;
+                if (onRequestRecv_ != null)
+                {
+                    onRequestRecv_(Marshal.PtrToStringAnsi(request));
+                }
+            });
+            this.onRequestRecvCppPtr = Marshal.GetFunctionPointerForDelegate(this.onRequestRecvCpp);
+            Module1.ciCSetOnRequestRecvRoutine(valrevioInterface_, this.onRequestRecvCppPtr);
+        }
+
         unsafe void clear_()
         {
             ValrevioInterface* valrevioInterface_ = this.valrevioInterface;
