@@ -38,7 +38,7 @@ namespace QuaveDor
                 //init webservice ip
                 try
                 {
-                    string tempResources = GetResponseString(CreateGetHttpResponse("https://services.vendor.example/home/general/getValueByType?type=1"));
+                    string tempResources = GetResponseString(CreateGetHttpResponse(System.Configuration.ConfigurationManager.AppSettings["HomeInfoAddress"] + "getValueByType?type=1"));
                     JObject jObjectResourceInfo = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(tempResources);
                     serverIP = jObjectResourceInfo["ip"].ToString();
                     if (CommonHelper.versioncode!="" && CommonHelper.version != "")
@@ -53,7 +53,7 @@ namespace QuaveDor
                         {
                             language = "en_US";
                         }
-                        string tempHomeInfo = GetResponseString(CreateGetHttpResponse("https://services.vendor.example/home/general/queryHomeInfo?language=" + language + "&versioncode=" + CommonHelper.versioncode));
+                        string tempHomeInfo = GetResponseString(CreateGetHttpResponse(System.Configuration.ConfigurationManager.AppSettings["HomeInfoAddress"] + "queryHomeInfo?language=" + language + "&versioncode=" + CommonHelper.versioncode));
                         JObject jObjectHomeInfo = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(tempHomeInfo);
                         JObject jObject = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(jObjectHomeInfo["PCValrevioHome"].ToString());
 
