@@ -21,6 +21,9 @@ namespace UpdateServer
     class Program
     {
         static string releaseFolder;
+        // The release last listed, kept across connections so that a reconnecting Updater's
+        // requests don't hash the whole release again.
+        static Release listed;
 
         static void Main(string[] args)
         {
@@ -66,24 +69,23 @@ namespace UpdateServer
                 {
                     BinaryReader reader = new BinaryReader(client.GetStream());
                     BinaryWriter writer = new BinaryWriter(client.GetStream());
-                    Release release = null;
                     while (true)
                     {
                         string request = reader.ReadString();
                         if (request == Protocol.List)
                         {
-                            release = ReadRelease();
-                            release.Write(writer);
+                            listed = ReadRelease();
+                            listed.Write(writer);
                         }
                         else if (request == Protocol.Get)
                         {
                             string name = reader.ReadString();
                             long offset = reader.ReadInt64();
-                            if (release == null)
+                            if (listed == null)
                             {
-                                release = ReadRelease();
+                                listed = ReadRelease();
                             }
-                            if (!release.Files.Exists(file => file.Name == name))
+                            if (!listed.Files.Exists(file => file.Name == name))
                             {
                                 return;
                             }
