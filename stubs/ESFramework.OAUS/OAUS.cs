@@ -79,12 +79,10 @@ namespace ESFramework.OAUS
                     {
                         // Recorded before the count is raised: QuaveDor closes soon after it.
                         CommonHelper.Record(release.VersionName, release.VersionCode);
-                    }
-                    ToBeUpdatedFilesCount?.Invoke(changed.Count);
-                    if (changed.Count == 0)
-                    {
+                        ToBeUpdatedFilesCount?.Invoke(0);
                         return;
                     }
+                    ToBeUpdatedFilesCount?.Invoke(changed.Count);
                     UpdateStarted?.Invoke();
                     for (int i = 0; i < changed.Count; i++)
                     {
