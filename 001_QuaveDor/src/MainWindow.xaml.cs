@@ -106,7 +106,9 @@ namespace QuaveDor
             catch (Exception)
             {
                 MessageBox.Show(Application.Current.Resources["Error"] as string);
-                this.Close();
+                // Closed once the application has shown the window; a window closed in its
+                // constructor cannot be shown.
+                this.Dispatcher.BeginInvoke(new Action(this.Close));
             }
         }
         private void InitServerInfo()
@@ -304,7 +306,8 @@ namespace QuaveDor
             {
 
                 this.progressBar1.Maximum = 1000;
-                this.progressBar1.Value = (int)((transmitted * 1000) / total);
+                // A file of zero bytes has nothing to transfer, so it shows as complete.
+                this.progressBar1.Value = total == 0 ? 1000 : (int)((transmitted * 1000) / total);
                 if ((DateTime.Now - this.lastShowTime).TotalSeconds >= 1)
                 {
                     this.lastShowTime = DateTime.Now;
