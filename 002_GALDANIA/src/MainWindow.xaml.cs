@@ -440,14 +440,14 @@ namespace GALDANIA
 				{
 					// A missing or unparsable setting stops the remaining assignments in this
 					// block; earlier ones keep their new values.
-					GlobalManagercs.T2_late_hmd = new Version(System.Configuration.ConfigurationManager.AppSettings["T2_late_hmd"].Replace(".", ","));
-					GlobalManagercs.T2PRO_late_hmd = new Version(System.Configuration.ConfigurationManager.AppSettings["T2PRO_late_hmd"].Replace(".", ","));
-					GlobalManagercs.T2PRO_late_controller = new Version(System.Configuration.ConfigurationManager.AppSettings["T2PRO_late_controller"].Replace(".", ","));
-					GlobalManagercs.T2_BASE_Version = new Version(System.Configuration.ConfigurationManager.AppSettings["T2_BASE_Version"].Replace(".", ","));
-					GlobalManagercs.CV1_PROhead = new Version(System.Configuration.ConfigurationManager.AppSettings["CV1_PROhead"].Replace(".", ","));
-					GlobalManagercs.CV1_PROcontroller = new Version(System.Configuration.ConfigurationManager.AppSettings["CV1_PROcontroller"].Replace(".", ","));
-					GlobalManagercs.CV1_PRObasestation = new Version(System.Configuration.ConfigurationManager.AppSettings["CV1_PRObasestation"].Replace(".", ","));
-					GlobalManagercs.CV1_Air = new Version(System.Configuration.ConfigurationManager.AppSettings["CV1_Air"].Replace(".", ","));
+					GlobalManagercs.T2_late_hmd = new Version(System.Configuration.ConfigurationManager.AppSettings["T2_late_hmd"].Replace(",", "."));
+					GlobalManagercs.T2PRO_late_hmd = new Version(System.Configuration.ConfigurationManager.AppSettings["T2PRO_late_hmd"].Replace(",", "."));
+					GlobalManagercs.T2PRO_late_controller = new Version(System.Configuration.ConfigurationManager.AppSettings["T2PRO_late_controller"].Replace(",", "."));
+					GlobalManagercs.T2_BASE_Version = new Version(System.Configuration.ConfigurationManager.AppSettings["T2_BASE_Version"].Replace(",", "."));
+					GlobalManagercs.CV1_PROhead = new Version(System.Configuration.ConfigurationManager.AppSettings["CV1_PROhead"].Replace(",", "."));
+					GlobalManagercs.CV1_PROcontroller = new Version(System.Configuration.ConfigurationManager.AppSettings["CV1_PROcontroller"].Replace(",", "."));
+					GlobalManagercs.CV1_PRObasestation = new Version(System.Configuration.ConfigurationManager.AppSettings["CV1_PRObasestation"].Replace(",", "."));
+					GlobalManagercs.CV1_Air = new Version(System.Configuration.ConfigurationManager.AppSettings["CV1_Air"].Replace(",", "."));
 				}
 				else
 				{
@@ -676,12 +676,16 @@ namespace GALDANIA
 			//和NOSTDFU 断开，GD dfu连接。是说明升级失败，参数需要是正常的
 			if (deviceName == "NOSTDFU" || deviceName == "NOGDDFU")
 			{
-				if (UpdateSuccess.Visibility == Visibility.Visible)
+				// This runs on the library's thread, so the screen is read on the dispatcher.
+				Dispatcher.BeginInvoke(new Action(() =>
 				{
-					// On the success screen, the device leaving DFU mode is what lets NEXT proceed
-					// past the DFU_OUT dialog.
-					DFUOUT = true;
-				}
+					if (UpdateSuccess.Visibility == Visibility.Visible)
+					{
+						// On the success screen, the device leaving DFU mode is what lets NEXT proceed
+						// past the DFU_OUT dialog.
+						DFUOUT = true;
+					}
+				}));
 				if (!finish)
 				{
 					finish = true;
@@ -1374,7 +1378,7 @@ namespace GALDANIA
 					// System.Version counts a missing component as lower, so "1.2" < "1.2.0". A
 					// device reporting two parts against a three-part latest version is therefore
 					// offered an update.
-					Version fstr = new Version(GlobalManagercs.language == "de-de" ? CV1_version.Replace(".", ",") : CV1_version);
+					Version fstr = new Version(GlobalManagercs.language == "de-de" ? CV1_version.Replace(",", ".") : CV1_version);
 					if ((CV1_deviceType == 1 && fstr < GlobalManagercs.CV1_PRObasestation)
 						|| (CV1_deviceType == 2 && fstr < GlobalManagercs.CV1_PROhead)
 						|| (CV1_deviceType == 3 && fstr < GlobalManagercs.CV1_PROcontroller)
@@ -1468,7 +1472,7 @@ namespace GALDANIA
 					case 7:
 						CV1_Connected_baseV.Text = CV1_version;
 						CV1_State_base_IMG.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/cv1pro-ic-yes.png"));
-						if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_baseV.Text.Replace(".", ",") : CV1_Connected_baseV.Text) < GlobalManagercs.CV1_PRObasestation)
+						if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_baseV.Text.Replace(",", ".") : CV1_Connected_baseV.Text) < GlobalManagercs.CV1_PRObasestation)
 						{
 							//If Machine is Old
 							CV1_State_base.SetResourceReference(TextBlock.TextProperty, "Wuxian3");
@@ -1482,7 +1486,7 @@ namespace GALDANIA
 					case 4:
 						CV1_Connected_headV.Text = CV1_version;
 						CV1_State_head_IMG.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/cv1pro-ic-yes.png"));
-						if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_headV.Text.Replace(".", ",") : CV1_Connected_headV.Text) < GlobalManagercs.CV1_PROhead)
+						if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_headV.Text.Replace(",", ".") : CV1_Connected_headV.Text) < GlobalManagercs.CV1_PROhead)
 						{
 							//If Machine is Old
 							CV1_State_head.SetResourceReference(TextBlock.TextProperty, "Wuxian3");
@@ -1503,7 +1507,7 @@ namespace GALDANIA
 					case 5:
 						CV1_Connected_hl.Text = CV1_version;
 						CV1_State_hl_IMG.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/cv1pro-ic-yes.png"));
-						if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_hl.Text.Replace(".", ",") : CV1_Connected_hl.Text) < GlobalManagercs.CV1_PROcontroller)
+						if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_hl.Text.Replace(",", ".") : CV1_Connected_hl.Text) < GlobalManagercs.CV1_PROcontroller)
 						{
 							//If Machine is Old
 							CV1_State_hl.SetResourceReference(TextBlock.TextProperty, "Wuxian3");
@@ -1516,7 +1520,7 @@ namespace GALDANIA
 					case 6:
 						CV1_Connected_hr.Text = CV1_version;
 						CV1_State_hr_IMG.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/cv1pro-ic-yes.png"));
-						if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_hr.Text.Replace(".", ",") : CV1_Connected_hr.Text) < GlobalManagercs.CV1_PROcontroller)
+						if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_hr.Text.Replace(",", ".") : CV1_Connected_hr.Text) < GlobalManagercs.CV1_PROcontroller)
 						{
 							//If Machine is Old
 							CV1_State_hr.SetResourceReference(TextBlock.TextProperty, "Wuxian3");
@@ -1533,19 +1537,19 @@ namespace GALDANIA
 				{
 
 					string fileis = "";
-					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_baseV.Text.Replace(".", ",") : CV1_Connected_baseV.Text) < GlobalManagercs.CV1_PRObasestation)
+					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_baseV.Text.Replace(",", ".") : CV1_Connected_baseV.Text) < GlobalManagercs.CV1_PRObasestation)
 					{
 						fileis += "基站，";
 					}
-					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_headV.Text.Replace(".", ",") : CV1_Connected_headV.Text) < GlobalManagercs.CV1_PROhead)
+					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_headV.Text.Replace(",", ".") : CV1_Connected_headV.Text) < GlobalManagercs.CV1_PROhead)
 					{
 						fileis += "头盔定位器，";
 					}
-					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_hl.Text.Replace(".", ",") : CV1_Connected_hl.Text) < GlobalManagercs.CV1_PROcontroller)
+					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_hl.Text.Replace(",", ".") : CV1_Connected_hl.Text) < GlobalManagercs.CV1_PROcontroller)
 					{
 						fileis += "左手柄，";
 					}
-					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_hr.Text.Replace(".", ",") : CV1_Connected_hr.Text) < GlobalManagercs.CV1_PROcontroller)
+					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_hr.Text.Replace(",", ".") : CV1_Connected_hr.Text) < GlobalManagercs.CV1_PROcontroller)
 					{
 						fileis += "右手柄，";
 					}
@@ -1553,7 +1557,7 @@ namespace GALDANIA
 					// offered.
 					if (fileis == "")
 					{
-						CV1_Connected_All_V_forceupdate.SetResourceReference(TextBlock.TextProperty, "CV1_PreUpdate2");
+						CV1_Connected_All_Tip.SetResourceReference(TextBlock.TextProperty, "CV1_PreUpdate2");
 						CV1_Connected_All_V_forceupdate.SetResourceReference(TextBlock.TextProperty, "forceupdate");
 						CV1_Connected_All_V_forceupdate.Visibility = Visibility.Visible;
 					}
@@ -1745,7 +1749,7 @@ namespace GALDANIA
 			// Checks once a second and shows the failure screen after 20 s without a DFU device.
 			// Once enterdfu turns true, the flash starts once and the loop ends.
 			int SearchTime = 0;
-			while (!enterdfu)
+			while (true)
 			{
 				Thread.Sleep(1000);
 				SearchTime = SearchTime + 1000;
@@ -1758,6 +1762,7 @@ namespace GALDANIA
 				if (enterdfu)
 				{
 					DFUTYPE(dfuDeviceName);
+					break;
 				}
 			}
 
