@@ -114,5 +114,13 @@ namespace ObdeTix
             this.Dispose(true);
             GC.SuppressFinalize(this);
         }
+
+        /// <summary>
+        /// An engine that is never disposed is released when it is collected.
+        /// </summary>
+        ~ObdeTix()
+        {
+            this.clear_();
+        }
     }
 }
