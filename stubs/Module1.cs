@@ -1,6 +1,6 @@
 // Stand-in for Module1, the native streaming engine that ObdeTix wraps, together with the phone
 // it streams to. Neither can be had here, so this plain stand-in is compiled into ObdeTix in
-// their place (see 003_ObdeTix/src/ObdeTix.csproj). It keeps its state in the 200-byte
+// their place (see src/ObdeTix/ObdeTix.csproj). It keeps its state in the 200-byte
 // ValrevioInterface block and starts a stand-in phone that connects to it over loopback when the
 // engine is constructed. Only the members ObdeTix calls are here.
 using System;
