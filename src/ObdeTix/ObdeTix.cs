@@ -17,9 +17,8 @@ namespace ObdeTix
             // The counterpart of clear_: the 200-byte block is allocated, the engine's
             // constructor runs on it, and the engine is handed the routine that passes each
             // request from the phone on to onRequestRecv.
-            ValrevioInterface* valrevioInterface_ = (ValrevioInterface*)Module1.@new(200ul);
-            Module1.ValrevioInterfaceConstructor(valrevioInterface_);
-            this.valrevioInterface = valrevioInterface_;
+            this.valrevioInterface = (ValrevioInterface*)Module1.@new(200ul);
+            Module1.ValrevioInterfaceConstructor(this.valrevioInterface);
             this.onRequestRecvCpp = new OnRequestRecvCppType(request =>
             {
                 OnRequestRecvType onRequestRecv_ = this.onRequestRecv;
@@ -29,20 +28,18 @@ namespace ObdeTix
                 }
             });
             this.onRequestRecvCppPtr = Marshal.GetFunctionPointerForDelegate(this.onRequestRecvCpp);
-            Module1.ciCSetOnRequestRecvRoutine(valrevioInterface_, this.onRequestRecvCppPtr);
+            Module1.ciCSetOnRequestRecvRoutine(this.valrevioInterface, this.onRequestRecvCppPtr);
         }
 
         unsafe void clear_()
         {
-            ValrevioInterface* valrevioInterface_ = this.valrevioInterface;
-
-            if (valrevioInterface_ != null)
+            if (this.valrevioInterface != null)
             {
                 // The native destructor runs first, because delete only releases the 200-byte
                 // block and runs no cleanup of its own.
-                Module1.ValrevioInterfaceDestructor(valrevioInterface_);
+                Module1.ValrevioInterfaceDestructor(this.valrevioInterface);
 
-                Module1.delete((void*)valrevioInterface_, 200ul);
+                Module1.delete(this.valrevioInterface, 200ul);
                 // Nulling the field makes a second clear_ or Dispose call a no-op instead of
                 // freeing the same block twice.
                 this.valrevioInterface = null;
@@ -99,11 +96,11 @@ namespace ObdeTix
             this.onRequestRecv = fun;
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            // The native object is released only when A_0 is true, as passed by the public
+            // The native object is released only when disposing is true, as passed by the public
             // Dispose.
-            if (A_0)
+            if (disposing)
             {
                 this.clear_();
             }
