@@ -142,16 +142,14 @@ namespace QuaveDor
             HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
             request.Method = "GET";
             request.ContentType = "application/x-www-form-urlencoded";
-            HttpWebResponse webresponse = request.GetResponse() as HttpWebResponse;
-            return webresponse;
+            return request.GetResponse() as HttpWebResponse;
         }
         public string GetResponseString(HttpWebResponse webresponse)
         {
             using (Stream resstream = webresponse.GetResponseStream())
             {
                 StreamReader sr = new StreamReader(resstream, System.Text.Encoding.UTF8);
-                string resresult = sr.ReadToEnd();
-                return resresult;
+                return sr.ReadToEnd();
             }
         }
         void updater_UpdateContinued()
@@ -298,8 +296,7 @@ namespace QuaveDor
         {
             if (Thread.CurrentThread != this.Dispatcher.Thread)
             {
-                object[] objects = new object[] { total, transmitted };
-                this.Dispatcher.Invoke(new ESBasic.CbGeneric<UInt64, UInt64>(SetProgress), objects);
+                this.Dispatcher.Invoke(new ESBasic.CbGeneric<UInt64, UInt64>(SetProgress), total, transmitted);
                 return;
             }
             this.Dispatcher.Invoke(new Action(() =>
