@@ -347,7 +347,7 @@ namespace GALDANIA
 				case 3:
 					Dispatcher.BeginInvoke(new Action(() =>
 					{
-						updateProgress.Value = (double)CV1_percent1; //绑定UI	
+						updateProgress.Value = CV1_percent1; //绑定UI	
 					}));
 					break;
 				case 4:
@@ -461,7 +461,7 @@ namespace GALDANIA
 					GlobalManagercs.CV1_Air = new Version(System.Configuration.ConfigurationManager.AppSettings["CV1_Air"]);
 				}
 			}
-			catch (Exception m)
+			catch (Exception)
 			{
 			}
 			// AutoReset repeats the timeout every 10 s for as long as the waiting screen stays up.
@@ -470,7 +470,7 @@ namespace GALDANIA
 			UpdateUI(ProcessState.FirstOpen);
 			m_ValrevioMan.StartValrevioDevice();
 			NativeInterfaces.EnableBlur(this);
-			Storyboard storyboard; if ((storyboard = RefreshDisConBtn.FindResource("StoryRefreshRotate") as Storyboard) != null) storyboard.Begin();
+			(RefreshDisConBtn.FindResource("StoryRefreshRotate") as Storyboard)?.Begin();
 			try
 			{
 				dtCallBack = new DLLManager.DeviceTypeCallBack(DesFunc);
@@ -720,8 +720,8 @@ namespace GALDANIA
 				{
 					if (type.Trim() == "4")
 					{
-						// Same as superMode || setup == 1, so super mode accepts any type.
-						if (superMode? superMode: setup == 1)
+						// Super mode accepts any type.
+						if (superMode || setup == 1)
 						{
 							update = 4;
 							UpdateUI(ProcessState.Connected);
@@ -730,7 +730,7 @@ namespace GALDANIA
 					}
 					else if (type.Trim() == "1")
 					{
-						if (superMode ? superMode : setup == 0)
+						if (superMode || setup == 0)
 						{
 							AirOrhmd = 0;
 							update = 2;
@@ -740,8 +740,7 @@ namespace GALDANIA
 					}
 					else if (type.Trim() == "2" || type.Trim() == "3")
 					{
-						// Evaluates to superMode || setup == 2 || setup == 3.
-						if ((superMode ? superMode : setup == 2) || setup == 3)
+						if (superMode || setup == 2 || setup == 3)
 						{
 							update = 3;
 							UpdateUI(ProcessState.Connected);
@@ -1248,7 +1247,7 @@ namespace GALDANIA
 				}
 				else if (update == 3)
 				{
-					if (superMode? superMode: setup == 2)
+					if (superMode || setup == 2)
 					{
 						Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui1");
 						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
@@ -1312,7 +1311,7 @@ namespace GALDANIA
 					}
 					else if (GlobalManagercs.DeviceIDST.deviceTypeID == 2 || GlobalManagercs.DeviceIDST.deviceTypeID == 3)
 					{
-						if (superMode ? superMode : setup == 2)
+						if (superMode || setup == 2)
 						{
 							Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui1");
 							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
@@ -1418,7 +1417,7 @@ namespace GALDANIA
 						}
 						break;
 					case 3://手柄
-						if (superMode ? superMode : setup == 2)
+						if (superMode || setup == 2)
 						{
 							Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui1");
 							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
@@ -1775,7 +1774,7 @@ namespace GALDANIA
 		public void DFUTYPE(params object[] args)
 		{
 			string str = (String)args[0];
-			logger.Info("Mainwindow-获取到DFU名称:" + (String)args[0]);
+			logger.Info("Mainwindow-获取到DFU名称:" + str);
 			UpdateVALREVIO(GetNOLOdevice(str));
 		}
 
@@ -1997,7 +1996,6 @@ namespace GALDANIA
 			HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
 			if (null != source)
 			{
-				IntPtr hwnd = source.Handle;
 				source.AddHook(new HwndSourceHook(WndProc));
 			}
 		}
@@ -2218,8 +2216,7 @@ namespace GALDANIA
 			showSuccess = false;
 			if(DFUOUT == false)
 			{
-				DFU_OUT text = new DFU_OUT();
-				bool? ter = text.ShowDialog();
+				new DFU_OUT().ShowDialog();
 				return;
 			}
 			// Super mode always returns to step 0. Otherwise the step goes 0→1→2→3, and step 3
@@ -2288,7 +2285,7 @@ namespace GALDANIA
 				DLLManager.Close_Search_Dfu();
 				GALDANIA.Properties.Settings.Default.Save();
 			}
-			catch (Exception m)
+			catch (Exception)
 			{
 			}
 			if (searchDFU != null)
@@ -2346,7 +2343,7 @@ namespace GALDANIA
 				// entry.
 				Process.Start(url);
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				MessageBox.Show("If you do not find a browser, please manually visit URLs." + url);
 			}
@@ -2523,8 +2520,7 @@ namespace GALDANIA
 			showSuccess = false;
 			if (DFUOUT == false)
 			{
-				DFU_OUT text = new DFU_OUT();
-				bool? ter = text.ShowDialog();
+				new DFU_OUT().ShowDialog();
 				return;
 			}
 
