@@ -103,7 +103,7 @@ namespace GALDANIA
 		/// 10 s no-device timeout. It runs only while the waiting screen is up, because UpdateUI
 		/// stops it on every transition and only SetWaitForDeviceUI starts it.
 		/// </summary>
-		System.Timers.Timer t = new System.Timers.Timer(10000);
+		System.Timers.Timer notFoundTimer = new System.Timers.Timer(10000);
 		/// <summary>
 		/// Set when the device that reconnects after a flash is the one the next step expects, so
 		/// NEXT can go straight to the Connected screen.
@@ -465,8 +465,8 @@ namespace GALDANIA
 			{
 			}
 			// AutoReset repeats the timeout every 10 s for as long as the waiting screen stays up.
-			t.Elapsed += new ElapsedEventHandler(theout);
-			t.AutoReset = true;
+			notFoundTimer.Elapsed += new ElapsedEventHandler(notFoundTimer_Elapsed);
+			notFoundTimer.AutoReset = true;
 			UpdateUI(ProcessState.FirstOpen);
 			m_ValrevioMan.StartValrevioDevice();
 			NativeInterfaces.EnableBlur(this);
@@ -525,7 +525,7 @@ namespace GALDANIA
 			}
 		}
 
-		public void theout(object source, ElapsedEventArgs e)
+		public void notFoundTimer_Elapsed(object source, ElapsedEventArgs e)
 		{
 			//线程跳出来
 			Dispatcher.BeginInvoke(new Action(() =>
@@ -980,7 +980,7 @@ namespace GALDANIA
 		/// </summary>
 		private void HideALL()
 		{
-			x0.Visibility = Visibility.Hidden;
+			DeviceImage.Visibility = Visibility.Hidden;
 			Connected_NEXT.Visibility = Visibility.Hidden;
 			updatebegin.Visibility = Visibility.Hidden;
 			forceupdate.Visibility = Visibility.Hidden;
@@ -1024,9 +1024,9 @@ namespace GALDANIA
 				logger.Info("valrevio update process:" + state);
 				// Every Set method assumes all panels start hidden.
 				HideALL();
-				if (t.Enabled)
+				if (notFoundTimer.Enabled)
 				{
-					t.Stop();
+					notFoundTimer.Stop();
 				}
 				switch (state)
 				{
@@ -1083,7 +1083,7 @@ namespace GALDANIA
 		/// </summary>
 		private void SetUpdating()
 		{
-			x0.Visibility = Visibility.Visible;
+			DeviceImage.Visibility = Visibility.Visible;
 			Updating.Visibility = Visibility.Visible;
 			updateProgress.Value = 0;
 			tip2_1.Text = "";
@@ -1099,9 +1099,9 @@ namespace GALDANIA
 			logger.Info("设置设备ID为空NoloDeviceVIDT=0&DeviceIDST=0:SetWaitForDeviceUI");
 			GlobalManagercs.ValrevioDeviceVIDT = new ValrevioDeviceVID();
 			GlobalManagercs.DeviceIDST = new DeviceIDS();
-			if (!t.Enabled)
+			if (!notFoundTimer.Enabled)
 			{
-				t.Start();
+				notFoundTimer.Start();
 			}
 			Dispatcher.BeginInvoke(new Action(() =>
 			{
@@ -1113,7 +1113,7 @@ namespace GALDANIA
 				{
 					Togglebtn.SelectedIndex = 1;
 				}
-				x0.Visibility = Visibility.Visible;
+				DeviceImage.Visibility = Visibility.Visible;
 				Togglebtn1.Visibility = Visibility.Visible;
 				BackSelect.Visibility = Visibility.Visible;
 				Msgbtn.Visibility = Visibility.Hidden;
@@ -1137,11 +1137,11 @@ namespace GALDANIA
 					Msg.SetResourceReference(TextBlock.TextProperty, "ShowMsg3");
 					if (AirOrhmd == 1)
 					{
-						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/17/gujian-all-wait-air.png"));
+						DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/17/gujian-all-wait-air.png"));
 					}
 					else
 					{
-						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-all-wait.png"));
+						DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-all-wait.png"));
 					}
 				}
 				else
@@ -1149,29 +1149,29 @@ namespace GALDANIA
 					if (setup == 2)
 					{
 						Msg.SetResourceReference(TextBlock.TextProperty, "ShowMsg1");
-						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-wait.png"));
+						DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-wait.png"));
 					}
 					else if (setup == 3)
 					{
 						Msg.SetResourceReference(TextBlock.TextProperty, "ShowMsg2");
-						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-wait.png"));
+						DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-wait.png"));
 					}
 					else if (setup == 1)
 					{
 						Msg.SetResourceReference(TextBlock.TextProperty, "ShowMsg0");
-						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-base-wait.png"));
+						DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-base-wait.png"));
 					}
 					else if (setup == 0)
 					{
 						if (AirOrhmd == 1)
 						{
 							Msg.SetResourceReference(TextBlock.TextProperty, "ShowMsg4");
-							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/17/gujian-head-wait-air.png"));
+							DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/17/gujian-head-wait-air.png"));
 						}
 						else
 						{
 							Msg.SetResourceReference(TextBlock.TextProperty, "ShowMsg");
-							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-head-wait.png"));
+							DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-head-wait.png"));
 						}
 					}
 
@@ -1186,7 +1186,7 @@ namespace GALDANIA
 		{
 			Dispatcher.BeginInvoke(new Action(() =>
 			{
-				x0.Visibility = Visibility.Visible;
+				DeviceImage.Visibility = Visibility.Visible;
 				Connected.Visibility = Visibility.Visible;
 				WaitForDevice.Visibility = Visibility.Hidden;
 				NewVersion.Visibility = Visibility.Visible;
@@ -1201,7 +1201,7 @@ namespace GALDANIA
 					Connected_NEXT.SetResourceReference(ContentProperty, "next");
 				}
 				// For example, primary 3 and secondary 7 give "3.7".
-				Version fstr = new Version(GlobalManagercs.DeviceIDST.PrimarySoftwareVId, GlobalManagercs.DeviceIDST.SecondarySoftwareVId);
+				Version currentVersion = new Version(GlobalManagercs.DeviceIDST.PrimarySoftwareVId, GlobalManagercs.DeviceIDST.SecondarySoftwareVId);
 				Boolean ButtonShow1 = false;
 				// 0.0 means no version was read, for instance after a reset or a manually chosen
 				// DFU type. It shows "unknown" and always offers the update.
@@ -1212,8 +1212,8 @@ namespace GALDANIA
 				}
 				else
 				{
-					NowVersionValue.Text = fstr.ToString().Replace(",", ".");
-					ButtonShow1 = ButtonShow(fstr);
+					NowVersionValue.Text = currentVersion.ToString().Replace(",", ".");
+					ButtonShow1 = ButtonShow(currentVersion);
 				}
 				NowVersion.SetResourceReference(TextBlock.TextProperty, "nowversion");
 				if (update == 2)
@@ -1221,11 +1221,11 @@ namespace GALDANIA
 					Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui");
 					if (AirOrhmd == 1)
 					{
-						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/17/gujian-head-connected-air.png"));
+						DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/17/gujian-head-connected-air.png"));
 					}
 					else
 					{
-						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-head-connected.png"));
+						DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-head-connected.png"));
 					}
 					if (ButtonShow1)
 					{
@@ -1235,7 +1235,7 @@ namespace GALDANIA
 					{
 						// A headset already on T2_late_hmd shows T2PRO_late_hmd as its version
 						// text.
-						if (fstr == GlobalManagercs.T2_late_hmd)
+						if (currentVersion == GlobalManagercs.T2_late_hmd)
 						{
 							NoNeedUpdate(GlobalManagercs.T2PRO_late_hmd.ToString());
 						}
@@ -1250,12 +1250,12 @@ namespace GALDANIA
 					if (superMode || setup == 2)
 					{
 						Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui1");
-						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
+						DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
 					}
 					else if (setup == 3)
 					{
 						Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui2");
-						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
+						DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
 					}
 
 					if (ButtonShow1)
@@ -1270,7 +1270,7 @@ namespace GALDANIA
 				else if (update == 4)
 				{
 					Connected_Device.SetResourceReference(TextBlock.TextProperty, "Findbase");
-					x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-base-connected.png"));
+					DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-base-connected.png"));
 					if (ButtonShow1)
 					{
 						NeedUpdate(GlobalManagercs.T2_BASE_Version.ToString());
@@ -1287,11 +1287,11 @@ namespace GALDANIA
 						Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui");
 						if (AirOrhmd == 1)
 						{
-							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/17/gujian-head-connected-air.png"));
+							DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/17/gujian-head-connected-air.png"));
 						}
 						else
 						{
-							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-head-connected.png"));
+							DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-head-connected.png"));
 						}
 						if (ButtonShow1)
 						{
@@ -1299,7 +1299,7 @@ namespace GALDANIA
 						}
 						else
 						{
-							if (fstr == GlobalManagercs.T2_late_hmd)
+							if (currentVersion == GlobalManagercs.T2_late_hmd)
 							{
 								NoNeedUpdate(GlobalManagercs.T2PRO_late_hmd.ToString());
 							}
@@ -1314,12 +1314,12 @@ namespace GALDANIA
 						if (superMode || setup == 2)
 						{
 							Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui1");
-							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
+							DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
 						}
 						else if (setup == 3)
 						{
 							Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui2");
-							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
+							DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
 						}
 						if (ButtonShow1)
 						{
@@ -1333,7 +1333,7 @@ namespace GALDANIA
 					else if (GlobalManagercs.DeviceIDST.deviceTypeID == 4)
 					{
 						Connected_Device.SetResourceReference(TextBlock.TextProperty, "Findbase");
-						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-base-connected.png"));
+						DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-base-connected.png"));
 						if (ButtonShow1)
 						{
 							NeedUpdate(GlobalManagercs.T2_BASE_Version.ToString());
@@ -1354,7 +1354,7 @@ namespace GALDANIA
 		{
 			Dispatcher.BeginInvoke(new Action(() =>
 			{
-				x0.Visibility = Visibility.Visible;
+				DeviceImage.Visibility = Visibility.Visible;
 				Connected.Visibility = Visibility.Visible;
 				WaitForDevice.Visibility = Visibility.Hidden;
 				if (superMode)
@@ -1377,11 +1377,11 @@ namespace GALDANIA
 					// System.Version counts a missing component as lower, so "1.2" < "1.2.0". A
 					// device reporting two parts against a three-part latest version is therefore
 					// offered an update.
-					Version fstr = new Version(GlobalManagercs.language == "de-de" ? CV1_version.Replace(",", ".") : CV1_version);
-					if ((CV1_deviceType == 1 && fstr < GlobalManagercs.CV1_PRObasestation)
-						|| (CV1_deviceType == 2 && fstr < GlobalManagercs.CV1_PROhead)
-						|| (CV1_deviceType == 3 && fstr < GlobalManagercs.CV1_PROcontroller)
-						|| (CV1_deviceType == 4 && fstr < GlobalManagercs.CV1_Air))
+					Version currentVersion = new Version(GlobalManagercs.language == "de-de" ? CV1_version.Replace(",", ".") : CV1_version);
+					if ((CV1_deviceType == 1 && currentVersion < GlobalManagercs.CV1_PRObasestation)
+						|| (CV1_deviceType == 2 && currentVersion < GlobalManagercs.CV1_PROhead)
+						|| (CV1_deviceType == 3 && currentVersion < GlobalManagercs.CV1_PROcontroller)
+						|| (CV1_deviceType == 4 && currentVersion < GlobalManagercs.CV1_Air))
 					{
 						ButtonShow1 = true;
 					}
@@ -1394,11 +1394,11 @@ namespace GALDANIA
 						Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui");
 						if (AirOrhmd == 1)
 						{
-							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/17/gujian-head-connected-air.png"));
+							DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/17/gujian-head-connected-air.png"));
 						}
 						else
 						{
-							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-head-connected.png"));
+							DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-head-connected.png"));
 						}
 						if (ButtonShow1)
 						{
@@ -1420,12 +1420,12 @@ namespace GALDANIA
 						if (superMode || setup == 2)
 						{
 							Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui1");
-							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
+							DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
 						}
 						else if (setup == 3)
 						{
 							Connected_Device.SetResourceReference(TextBlock.TextProperty, "Inserttoukui2");
-							x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
+							DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-controller-connected.png"));
 						}
 						if (ButtonShow1)
 						{
@@ -1438,7 +1438,7 @@ namespace GALDANIA
 						break;
 					case 1://基站
 						Connected_Device.SetResourceReference(TextBlock.TextProperty, "Findbase");
-						x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-base-connected.png"));
+						DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-base-connected.png"));
 						if (ButtonShow1)
 						{
 							NeedUpdate(GlobalManagercs.CV1_PRObasestation.ToString());
@@ -1460,7 +1460,7 @@ namespace GALDANIA
 			Dispatcher.BeginInvoke(new Action(() =>
 			{
 				CV1_Connected_All_V.Visibility = Visibility.Visible;
-				x0.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-all-connected.png"));
+				DeviceImage.Source = new BitmapImage(new Uri("pack://application:,,,/Assets/NH15/gujian-all-connected.png"));
 				CV1_Connected_All_headV.Text = GlobalManagercs.CV1_PROhead.ToString();
 				CV1_Connected_All_baseV.Text = GlobalManagercs.CV1_PRObasestation.ToString();
 				CV1_Connected_All_hl.Text = GlobalManagercs.CV1_PROcontroller.ToString();
@@ -1535,26 +1535,26 @@ namespace GALDANIA
 				if (CV1_Connected_baseV.Text != "" && CV1_Connected_headV.Text != "" && CV1_Connected_hl.Text != "" && CV1_Connected_hr.Text != "")
 				{
 
-					string fileis = "";
+					string outdated = "";
 					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_baseV.Text.Replace(",", ".") : CV1_Connected_baseV.Text) < GlobalManagercs.CV1_PRObasestation)
 					{
-						fileis += "基站，";
+						outdated += "基站，";
 					}
 					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_headV.Text.Replace(",", ".") : CV1_Connected_headV.Text) < GlobalManagercs.CV1_PROhead)
 					{
-						fileis += "头盔定位器，";
+						outdated += "头盔定位器，";
 					}
 					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_hl.Text.Replace(",", ".") : CV1_Connected_hl.Text) < GlobalManagercs.CV1_PROcontroller)
 					{
-						fileis += "左手柄，";
+						outdated += "左手柄，";
 					}
 					if (new Version(GlobalManagercs.language == "de-de" ? CV1_Connected_hr.Text.Replace(",", ".") : CV1_Connected_hr.Text) < GlobalManagercs.CV1_PROcontroller)
 					{
-						fileis += "右手柄，";
+						outdated += "右手柄，";
 					}
 					// Nothing is older than the latest, so only the force update button is
 					// offered.
-					if (fileis == "")
+					if (outdated == "")
 					{
 						CV1_Connected_All_Tip.SetResourceReference(TextBlock.TextProperty, "CV1_PreUpdate2");
 						CV1_Connected_All_V_forceupdate.SetResourceReference(TextBlock.TextProperty, "forceupdate");
@@ -1618,47 +1618,47 @@ namespace GALDANIA
 		/// <summary>
 		/// 更新还是强制更新判断
 		/// </summary>
-		/// <param name="fstr"></param>
+		/// <param name="currentVersion"></param>
 		/// <returns></returns>
-		public Boolean ButtonShow(Version fstr)
+		public Boolean ButtonShow(Version currentVersion)
 		{
 			// Hardware id 2 headsets are compared with T2_late_hmd, all others with
 			// T2PRO_late_hmd. Controllers and base stations use the same limits either way. True
 			// means an update is due.
 			if (GlobalManagercs.DeviceIDST.HardwareVId == 2)
 			{
-				if (GlobalManagercs.DeviceIDST.deviceTypeID == 1 && fstr < GlobalManagercs.T2_late_hmd)
+				if (GlobalManagercs.DeviceIDST.deviceTypeID == 1 && currentVersion < GlobalManagercs.T2_late_hmd)
 				{
 					return true;
 				}
-				else if ((GlobalManagercs.DeviceIDST.deviceTypeID == 2 && fstr < GlobalManagercs.T2PRO_late_controller))
+				else if ((GlobalManagercs.DeviceIDST.deviceTypeID == 2 && currentVersion < GlobalManagercs.T2PRO_late_controller))
 				{
 					return true;
 				}
-				else if ((GlobalManagercs.DeviceIDST.deviceTypeID == 3 && fstr < GlobalManagercs.T2PRO_late_controller))
+				else if ((GlobalManagercs.DeviceIDST.deviceTypeID == 3 && currentVersion < GlobalManagercs.T2PRO_late_controller))
 				{
 					return true;
 				}
-				else if (GlobalManagercs.DeviceIDST.deviceTypeID == 4 && fstr < GlobalManagercs.T2_BASE_Version)
+				else if (GlobalManagercs.DeviceIDST.deviceTypeID == 4 && currentVersion < GlobalManagercs.T2_BASE_Version)
 				{
 					return true;
 				}
 			}
 			else
 			{
-				if (GlobalManagercs.DeviceIDST.deviceTypeID == 1 && fstr < GlobalManagercs.T2PRO_late_hmd)
+				if (GlobalManagercs.DeviceIDST.deviceTypeID == 1 && currentVersion < GlobalManagercs.T2PRO_late_hmd)
 				{
 					return true;
 				}
-				else if ((GlobalManagercs.DeviceIDST.deviceTypeID == 2 && fstr < GlobalManagercs.T2PRO_late_controller))
+				else if ((GlobalManagercs.DeviceIDST.deviceTypeID == 2 && currentVersion < GlobalManagercs.T2PRO_late_controller))
 				{
 					return true;
 				}
-				else if ((GlobalManagercs.DeviceIDST.deviceTypeID == 3 && fstr < GlobalManagercs.T2PRO_late_controller))
+				else if ((GlobalManagercs.DeviceIDST.deviceTypeID == 3 && currentVersion < GlobalManagercs.T2PRO_late_controller))
 				{
 					return true;
 				}
-				else if (GlobalManagercs.DeviceIDST.deviceTypeID == 4 && fstr < GlobalManagercs.T2_BASE_Version)
+				else if (GlobalManagercs.DeviceIDST.deviceTypeID == 4 && currentVersion < GlobalManagercs.T2_BASE_Version)
 				{
 					return true;
 				}
@@ -1921,7 +1921,7 @@ namespace GALDANIA
 		private void SetUpdateSuccess()
 		{
 			showSuccess = true;
-			x0.Visibility = Visibility.Visible;
+			DeviceImage.Visibility = Visibility.Visible;
 			UpdateSuccess.Visibility = Visibility.Visible;
 			UpdateSuccess_NEXT.Visibility = Visibility.Visible;
 			if (superMode)
@@ -1983,7 +1983,7 @@ namespace GALDANIA
 		{
 			Dispatcher.BeginInvoke(new Action(() =>
 			{
-				x0.Visibility = Visibility.Visible;
+				DeviceImage.Visibility = Visibility.Visible;
 				CV1_Success.Visibility = Visibility.Visible;
 			}));
 		}
@@ -2040,8 +2040,8 @@ namespace GALDANIA
 				finish = true;
 				Application.Current.Dispatcher.BeginInvoke(new Action(() =>
 				{
-					x0.Visibility = Visibility.Visible;
-					string filetest = "";
+					DeviceImage.Visibility = Visibility.Visible;
+					string guideFile = "";
 					// Any language other than Chinese and English gets the Japanese guides. In
 					// super mode the guide follows currentUpdateDevice; otherwise it follows the
 					// step (0 headset, 1 base, others controller).
@@ -2051,30 +2051,30 @@ namespace GALDANIA
 						{
 							if (currentUpdateDevice == 1)
 							{
-								filetest = "Assets/recover_hmd_guid_bmp_zh.gif";
+								guideFile = "Assets/recover_hmd_guid_bmp_zh.gif";
 							}
 							else if (currentUpdateDevice == 2)
 							{
-								filetest = "Assets/basechinese.gif";
+								guideFile = "Assets/basechinese.gif";
 							}
 							else
 							{
-								filetest = "Assets/recover_controller_guid_bmp_zh.gif";
+								guideFile = "Assets/recover_controller_guid_bmp_zh.gif";
 							}
 						}
 						else
 						{
 							if (setup == 0)
 							{
-								filetest = "Assets/recover_hmd_guid_bmp_zh.gif";
+								guideFile = "Assets/recover_hmd_guid_bmp_zh.gif";
 							}
 							else if (setup == 1)
 							{
-								filetest = "Assets/basechinese.gif";
+								guideFile = "Assets/basechinese.gif";
 							}
 							else
 							{
-								filetest = "Assets/recover_controller_guid_bmp_zh.gif";
+								guideFile = "Assets/recover_controller_guid_bmp_zh.gif";
 							}
 						}
 					}
@@ -2084,30 +2084,30 @@ namespace GALDANIA
 						{
 							if (currentUpdateDevice == 1)
 							{
-								filetest = "Assets/recover_hmd_guid_bmp.gif";
+								guideFile = "Assets/recover_hmd_guid_bmp.gif";
 							}
 							else if (currentUpdateDevice == 2)
 							{
-								filetest = "Assets/baseenglish.gif";
+								guideFile = "Assets/baseenglish.gif";
 							}
 							else
 							{
-								filetest = "Assets/recover_controller_guid_bmp.gif";
+								guideFile = "Assets/recover_controller_guid_bmp.gif";
 							}
 						}
 						else
 						{
 							if (setup == 0)
 							{
-								filetest = "Assets/recover_hmd_guid_bmp.gif";
+								guideFile = "Assets/recover_hmd_guid_bmp.gif";
 							}
 							else if (setup == 1)
 							{
-								filetest = "Assets/baseenglish.gif";
+								guideFile = "Assets/baseenglish.gif";
 							}
 							else
 							{
-								filetest = "Assets/recover_controller_guid_bmp.gif";
+								guideFile = "Assets/recover_controller_guid_bmp.gif";
 							}
 						}
 					}
@@ -2118,34 +2118,34 @@ namespace GALDANIA
 						{
 							if (currentUpdateDevice == 1)
 							{
-								filetest = "Assets/recover_hmd_guid_bmp_jp.gif";
+								guideFile = "Assets/recover_hmd_guid_bmp_jp.gif";
 							}
 							else if (currentUpdateDevice == 2)
 							{
-								filetest = "Assets/basejp.gif";
+								guideFile = "Assets/basejp.gif";
 							}
 							else
 							{
-								filetest = "Assets/recover_controller_guid_bmp_jp.gif";
+								guideFile = "Assets/recover_controller_guid_bmp_jp.gif";
 							}
 						}
 						else
 						{
 							if (setup == 0)
 							{
-								filetest = "Assets/recover_hmd_guid_bmp_jp.gif";
+								guideFile = "Assets/recover_hmd_guid_bmp_jp.gif";
 							}
 							else if (setup == 1)
 							{
-								filetest = "Assets/basejp.gif";
+								guideFile = "Assets/basejp.gif";
 							}
 							else
 							{
-								filetest = "Assets/recover_controller_guid_bmp_jp.gif";
+								guideFile = "Assets/recover_controller_guid_bmp_jp.gif";
 							}
 						}
 					}
-					GALDANIA.Dialogs.TipContent1 ts = new GALDANIA.Dialogs.TipContent1(AppDomain.CurrentDomain.BaseDirectory + filetest, setup, currentUpdateDevice, superMode);
+					GALDANIA.Dialogs.TipContent1 ts = new GALDANIA.Dialogs.TipContent1(AppDomain.CurrentDomain.BaseDirectory + guideFile, setup, currentUpdateDevice, superMode);
 					ts.ShowDialog();
 				}));
 			}
